@@ -140,6 +140,8 @@ namespace Brironix.ERPAnalyser.Probe
 					.Where(f => {
 						// Only files under a bo, rpt or proc folder count, and Upgrade904 copies
 						// are excluded.
+						// Paths are compared with '\' whatever the machine's separator.
+						f = f.Replace(Path.DirectorySeparatorChar, '\\');
 						return (f.IndexOf("\\bo\\", StringComparison.InvariantCultureIgnoreCase) > -1
 							|| f.IndexOf("\\rpt\\", StringComparison.InvariantCultureIgnoreCase) > -1
 							|| f.IndexOf("\\proc\\", StringComparison.InvariantCultureIgnoreCase) > -1)
@@ -173,8 +175,9 @@ namespace Brironix.ERPAnalyser.Probe
 				System.IO.FileInfo fi = new System.IO.FileInfo(file);
 				// A file is custom only when its path matches neither a known BO name nor a system
 				// definition path; matching is a case-insensitive substring test.
-				if (_boNames.Any(n => fi.FullName.IndexOf(n, StringComparison.InvariantCultureIgnoreCase) > -1) == false
-					&& _systemDefPaths.Any(s => fi.FullName.IndexOf(s, StringComparison.InvariantCultureIgnoreCase) > -1) == false)
+				string comparedPath = fi.FullName.Replace(Path.DirectorySeparatorChar, '\\');
+				if (_boNames.Any(n => comparedPath.IndexOf(n, StringComparison.InvariantCultureIgnoreCase) > -1) == false
+					&& _systemDefPaths.Any(s => comparedPath.IndexOf(s, StringComparison.InvariantCultureIgnoreCase) > -1) == false)
                 {
                     String className;
                     className = System.IO.Path.GetFileNameWithoutExtension(fi.FullName);
