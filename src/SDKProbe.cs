@@ -145,8 +145,7 @@ namespace Brironix.ERPAnalyser.Probe
 						return (f.IndexOf("\\bo\\", StringComparison.InvariantCultureIgnoreCase) > -1
 							|| f.IndexOf("\\rpt\\", StringComparison.InvariantCultureIgnoreCase) > -1
 							|| f.IndexOf("\\proc\\", StringComparison.InvariantCultureIgnoreCase) > -1)
-							&& f.IndexOf("\\Upgrade904\\", StringComparison.InvariantCultureIgnoreCase) == -1
-					 && f.IndexOf("\\Upgrade904\\", StringComparison.InvariantCultureIgnoreCase) == -1;
+							&& f.IndexOf("\\Upgrade904\\", StringComparison.InvariantCultureIgnoreCase) == -1;
 					}
 				).ToList();
 			}
