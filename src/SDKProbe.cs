@@ -57,7 +57,7 @@ namespace Brironix.ERPAnalyser.Probe
 		{
 			// Table data is needed in both branches: system definitions become exclusion paths,
 			// custom definitions supply descriptions.
-			SDKData SDKData = Utils.RunProbeScript<SDKData>("SDK");
+			SDKData sdkData = Utils.RunProbeScript<SDKData>("SDK");
 
 			if (Settings.Current.CurrentEnvironment.IsPreE10)
 			{
@@ -78,11 +78,11 @@ namespace Brironix.ERPAnalyser.Probe
 					_isE9 = true;
 					// BOPath throws for any ClassType other than Report, BO, Simple, Process or
 					// Lib, so one unexpected row stops the whole probe.
-					_systemDefPaths = SDKData.SystemDefs.Select(s => string.Format("{0}\\{1}\\{2}", this.BOPath(s.ClassType), s.ClassName, s.ClassName)).ToArray();
+					_systemDefPaths = sdkData.SystemDefs.Select(s => string.Format("{0}\\{1}\\{2}", this.BOPath(s.ClassType), s.ClassName, s.ClassName)).ToArray();
 				}
 				else
 				{
-					_systemDefPaths = SDKData.SystemDefs.Select(s => string.Format("{0}\\{1}", this.BOPath(s.ClassType), s.ClassName)).ToArray();
+					_systemDefPaths = sdkData.SystemDefs.Select(s => string.Format("{0}\\{1}", this.BOPath(s.ClassType), s.ClassName)).ToArray();
 				}
 				if (_systemDefPaths == null)
 				{
@@ -99,8 +99,8 @@ namespace Brironix.ERPAnalyser.Probe
 
 					// Both source (.p) and compiled (.r) files are scanned; a class found twice is
 					// recorded once by the duplicate check below.
-					AnalyseDirectory(reportAnalysis, SDKData, path, ".p");
-					AnalyseDirectory(reportAnalysis, SDKData, path, ".r");
+					AnalyseDirectory(reportAnalysis, sdkData, path, ".p");
+					AnalyseDirectory(reportAnalysis, sdkData, path, ".r");
 				}
 			}
 			else if (Settings.Current.CurrentEnvironment.IsE10)
@@ -115,11 +115,11 @@ namespace Brironix.ERPAnalyser.Probe
 				searchPaths.AddRange(Settings.Current.CurrentEnvironment.AssemblyFileSystem);
 				searchPaths.AddRange(Settings.Current.CurrentEnvironment.ExternalsStorage);
 				// E10 assemblies are named with dots, so the exclusion path is e.g. "bo.Customer".
-				_systemDefPaths = SDKData.SystemDefs.Where(x => _supportedClassTypes.Contains(x.ClassType.ToLower())).Select(s => string.Format("{0}.{1}", this.BOPath(s.ClassType), s.ClassName)).ToArray();
+				_systemDefPaths = sdkData.SystemDefs.Where(x => _supportedClassTypes.Contains(x.ClassType.ToLower())).Select(s => string.Format("{0}.{1}", this.BOPath(s.ClassType), s.ClassName)).ToArray();
 
 				foreach (var searchPath in searchPaths)
 				{
-					AnalyseDirectory(reportAnalysis, SDKData, searchPath, ".dll");
+					AnalyseDirectory(reportAnalysis, sdkData, searchPath, ".dll");
 				}
 			}
 		}
@@ -127,7 +127,7 @@ namespace Brironix.ERPAnalyser.Probe
 		/// <summary>
 		/// Analyses the directory.
 		/// </summary>
-		private void AnalyseDirectory(ReportAnalysis reportAnalysis, SDKData obj, string directoryName, string extension)
+		private void AnalyseDirectory(ReportAnalysis reportAnalysis, SDKData sdkData, string directoryName, string extension)
 		{
 
 			IEnumerable<string> filesToAnalyse = null;
@@ -246,7 +246,7 @@ namespace Brironix.ERPAnalyser.Probe
 							reportAnalysis.Custom.SDKModifications.Add(mod);
 							// When the table holds a custom definition of the same name, its
 							// description, date and exact-case name replace the file values.
-							SDKDef SDKRecord = obj?.SDKDefs?.FirstOrDefault(s => s.ClassName.Equals(className, StringComparison.InvariantCultureIgnoreCase));
+							SDKDef SDKRecord = sdkData?.SDKDefs?.FirstOrDefault(s => s.ClassName.Equals(className, StringComparison.InvariantCultureIgnoreCase));
 							if (SDKRecord != null)
 							{
 								mod.InzDef = true;
