@@ -71,15 +71,15 @@ namespace Brironix.ERPAnalyser.Probe
         {
             // Reads the whole table once, then splits it in memory into system and custom
             // definitions.
-            var SysDefs = Db.GetTable<zBODef>().ToList();
+            var definitions = Db.GetTable<zBODef>().ToList();
 
             // SystemFlag true rows become SystemDefs (used to exclude stock objects); false rows
             // become SDKDefs (the custom extensions). SysRevID is always reported as 0 rather than
             // the row version bytes.
             SDKData res = new SDKData
                 {
-                    SystemDefs = SysDefs.Where(x => x.SystemFlag).Select(x => new SystemDef { ClassName = x.ClassName, ClassType = x.ClassType }).ToList(),
-                    SDKDefs = SysDefs.Where(x => !x.SystemFlag).Select(x => new SDKDef
+                    SystemDefs = definitions.Where(x => x.SystemFlag).Select(x => new SystemDef { ClassName = x.ClassName, ClassType = x.ClassType }).ToList(),
+                    SDKDefs = definitions.Where(x => !x.SystemFlag).Select(x => new SDKDef
                     {
                         ClassName = x.ClassName,
                         ClassType = x.ClassType,
