@@ -41,7 +41,7 @@ namespace Brironix.ERPAnalyser.Tests
 				command.ExecuteNonQuery();
 			}
 			File.WriteAllText(Path.Combine(root, "Settings.xml"), string.Format("<Settings><BackupScriptsDirectory>{0}/Scripts</BackupScriptsDirectory><BackupDataDirectory>{0}/Data</BackupDataDirectory><CurrentEnvironment>"
-				+ environment + "<SQLDefaultConnectionString>Data Source={0}/erp.db</SQLDefaultConnectionString><SQLConnectionType>Brironix.ERPAnalyser.Stubs.SqlServerStandIn, Stubs</SQLConnectionType></CurrentEnvironment></Settings>", root, 0));
+				+ environment + "<SQLDefaultConnectionString>Data Source={0}/erp.db</SQLDefaultConnectionString><SQLConnectionType>Brironix.ERPAnalyser.Stubs.SqlServerStandIn, Stubs</SQLConnectionType></CurrentEnvironment></Settings>", root));
 			return root;
 		}
 
